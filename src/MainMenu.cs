@@ -214,7 +214,7 @@ public class MainMenu : MonoBehaviour {
         Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (song, error) => {
             AudioSourceManager.instrumental.PlaySong(song);
             return;
-        });
+        }, true);
     }
 
     private void Update () {
@@ -571,10 +571,9 @@ public class MainMenu : MonoBehaviour {
                 // The data.txt line order is song, album, release, artist, BPM, length, genre,
                 // voice command, difficulty, and then one guest artist per line. Whatever parses
                 // this file depends on that order.
-                SFile.WriteAllText(newPath + "/data.txt", songNameInput.text + "\n" + albumInput.text + "\n" + releaseInput.text + "\n" + artistInput.text + "\n" + BPMInput.text + "\n" + lengthInput.text + "\n" + genreInput.text + "\n" + voiceCommandInput.text + "\n" + editingDifficulty);
-                // WriteAllText adds no trailing newline, so the first guest name gets joined onto
-                // the difficulty line. The edit branch adds a blank entry at the start of the
-                // list, which the create branch does not.
+                SFile.WriteAllText(newPath + "/data.txt", songNameInput.text + "\n" + albumInput.text + "\n" + releaseInput.text + "\n" + artistInput.text + "\n" + BPMInput.text + "\n" + lengthInput.text + "\n" + genreInput.text + "\n" + voiceCommandInput.text + "\n" + editingDifficulty + "\n");
+                // WriteAllText adds no trailing newline, so the difficulty line ends with its own
+                // line break before the guest names are appended, one per line.
                 SFile.AppendAllLines(newPath + "/data.txt", Jukebox.current.GetCurrentSelectedSong().guestArtists);
                 if (currentCoverPath != null && currentCoverPath != string.Empty) SFile.Copy(currentCoverPath, newPath + "/cover.jpg");
                 if (currentInstrumentalPath != null && currentInstrumentalPath != string.Empty) SFile.Copy(currentInstrumentalPath, newPath + "/instrumental.mp3");
@@ -1090,9 +1089,8 @@ public class MainMenu : MonoBehaviour {
     private IEnumerator _moveLyric (int from, int to) {
         yield return new WaitForEndOfFrame();
 
-        // The upper bound uses ">" and not ">=", so to == Count gets past this check and then
-        // fails when generatedLyricFields[to] is indexed below.
-        if (to > generatedLyricFields.Count || to < 0) { yield break; }
+        // A move past either end of the list leaves it as it is.
+        if (to >= generatedLyricFields.Count || to < 0) { yield break; }
 
         // The layout group and the size fitter are turned off so they do not snap the two fields
         // back while their positions are lerped by hand. Both are turned back on only after the
@@ -1540,6 +1538,8 @@ public class MainMenu : MonoBehaviour {
             Debug.LogError("[SETTINGS] 'EventSystem.current' is null.");
             return;
         }
+
+        EventSystem.current.SetSelectedGameObject(tabs[currentSection].tabButton.gameObject);
     }
 
     public void SelectCurrentTabFirstSelection ()
@@ -1549,6 +1549,8 @@ public class MainMenu : MonoBehaviour {
             Debug.LogError("[SETTINGS] 'EventSystem.current' is null.");
             return;
         }
+
+        EventSystem.current.SetSelectedGameObject(tabs[currentSection].firstSelectedButton);
     }
 
     public void EnterTab () {
