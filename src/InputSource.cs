@@ -1,0 +1,8 @@
+/// <summary>
+/// The device the user used last.
+/// </summary>
+public enum InputSource
+{
+    Keyboard,
+    Mouse
+}
