@@ -99,30 +99,38 @@ public static class Program
     }
 
     /// <summary>
-    /// Prints each text element of an active object and each active image's texture size.
+    /// Prints, in the scene's order, each text element of an active object and each active
+    /// image's texture size.
     /// </summary>
     static void Show()
     {
-        foreach (TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+        foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
         {
-            if (!string.IsNullOrEmpty(text.text))
-            {
-                Console.WriteLine(text.name + ": " + text.text);
-            }
+            Show(root);
         }
-        foreach (TMP_InputField field in UnityEngine.Object.FindObjectsOfType<TMP_InputField>())
+    }
+
+    static void Show(Transform transform)
+    {
+        if (!transform.gameObject.activeInHierarchy)
         {
-            if (!string.IsNullOrEmpty(field.text))
-            {
-                Console.WriteLine(field.name + ": " + field.text);
-            }
+            return;
         }
-        foreach (RawImage image in UnityEngine.Object.FindObjectsOfType<RawImage>())
+
+        string text = transform.GetComponent<TMP_Text>()?.text ?? transform.GetComponent<TMP_InputField>()?.text;
+        if (!string.IsNullOrEmpty(text))
         {
-            if (image.texture != null)
-            {
-                Console.WriteLine(image.name + ": [" + image.texture.width + "x" + image.texture.height + "]");
-            }
+            Console.WriteLine(transform.name + ": " + text);
+        }
+        Texture texture = transform.GetComponent<RawImage>()?.texture;
+        if (texture != null)
+        {
+            Console.WriteLine(transform.name + ": [" + texture.width + "x" + texture.height + "]");
+        }
+
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            Show(transform.GetChild(i));
         }
     }
 
@@ -201,14 +209,14 @@ public static class Program
             }
 
             string name = step.Groups[1].Value;
-            Type owner = current.GetType();
-            while (owner.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null && owner.GetProperty(name) == null && owner.BaseType != null)
+            PropertyInfo property = current.GetType().GetProperty(name);
+            FieldInfo field = current.GetType().GetField(name);
+            for (Type owner = current.GetType(); property == null && field == null && owner != null; owner = owner.BaseType)
             {
-                owner = owner.BaseType;
+                field = owner.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
             }
-            FieldInfo field = owner.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            current = field != null ? field.GetValue(current) : owner.GetProperty(name)?.GetValue(current)
-                ?? throw new ArgumentException("no member " + name + " in " + owner.Name);
+            current = property != null ? property.GetValue(current) : field != null ? field.GetValue(current)
+                : throw new ArgumentException("no member " + name + " in " + current.GetType().Name);
         }
         return current;
     }
