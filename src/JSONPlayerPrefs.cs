@@ -82,7 +82,6 @@ public static class JSONPlayerPrefs
         foreach (KeyValuePair<string, string> pair in values)
             data.entries.Add(new PrefEntry { key = pair.Key, value = pair.Value });
 
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
         File.WriteAllText(path, JsonUtility.ToJson(data));
     }
 }

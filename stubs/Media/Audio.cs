@@ -14,7 +14,7 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int samples { get; private set; }
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        internal static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return new AudioClip
             {
