@@ -213,6 +213,7 @@ public class MainMenu : MonoBehaviour {
 
         Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (song, error) => {
             AudioSourceManager.instrumental.PlaySong(song);
+            Jukebox.current.availableSongs[chosenRandomSong] = song;
             return;
         }, true);
     }
