@@ -136,6 +136,13 @@ namespace UnityEngine
                     Step(co);
                 }
             }
+            foreach (var b in AllBehaviours())
+            {
+                if (b.isOn && b.started)
+                {
+                    Call(b, "LateUpdate");
+                }
+            }
             foreach (var co in routines.ToArray())
             {
                 if (!co.done && co.endOfFrameYield)
