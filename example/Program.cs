@@ -63,6 +63,9 @@ public static class Program
                     field.text = text;
                     field.onEndEdit.Invoke(text);
                     break;
+                case "scroll":
+                    EngineHost.ScrollWheel = Number(words[1]);
+                    break;
                 case "drag":
                     string[] point = words[2].Split(' ');
                     object target = Resolve(words[1]);

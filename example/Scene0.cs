@@ -74,11 +74,18 @@ public static class Scene0
             Wire(component);
         }
 
-        // The songs list is the auto scroller's content; a scroll asks for a visibility check.
+        // The songs list fills the screen and is the auto scroller's content: a layout group stacks
+        // its rows, 150 high, and a scroll asks for a visibility check.
         ScrollRect songsList = Get<ScrollRect>(autoScroller, "scrollRect");
+        songsList.transform.position = new Vector3(960, 540, 0);
+        ((RectTransform)songsList.transform).sizeDelta = new Vector2(1920, 1080);
         songsList.content = (RectTransform)Get<Transform>(jukebox, "songsListDisplay");
+        songsList.content.gameObject.AddComponent<LayoutGroup>();
         songsList.onValueChanged.AddListener(_ => jukebox.RequestCheckVisibility());
         songsList.content.localPosition = new Vector3(960, 540, 0);
+        SongButton songButton = Get<SongButton>(jukebox, "songButtonTemplate");
+        ((RectTransform)songButton.transform).sizeDelta = new Vector2(1920, 150);
+        Get<RawImage>(songButton, "coverDisplay").rectTransform.sizeDelta = new Vector2(150, 150);
 
         // The post editor's slider sits in the middle of the screen, 1000 wide; its markers and
         // borders share its origin.
@@ -86,7 +93,7 @@ public static class Scene0
         slider.transform.position = new Vector3(960, 540, 0);
         foreach (string field in new[] { "markersHolder", "leftBorder", "rightBorder" })
         {
-            Get<Transform>(postEditor, field).SetParent(slider.transform);
+            Get<Transform>(postEditor, field).SetParent(slider.transform, false);
         }
         Get<Transform>(postEditor, "leftBorder").localPosition = new Vector3(-500, 0, 0);
         Get<Transform>(postEditor, "rightBorder").localPosition = new Vector3(500, 0, 0);
