@@ -243,29 +243,31 @@ public class JobTests
     public void Job11_PostEditor()
     {
         using var k = new Karaoke();
-        string uno = k.Song("Ana", "Uno", "Album", Lines(("x", 1, 2))), dos = k.Song("Beto", "Dos", "Album", Lines(("uno", 1, 2), ("dos", 2, 3)));
+        k.Song("Ana", "Uno", "Album", Lines(("uno", 1, 2), ("dos", 2, 3)));
+        k.Song("Beto", "Dos", "Album", Lines(("uno", 1, 2), ("dos", 2, 3)));
 
-        string shown = k.Play(Pick(k.Index(uno)), Pick(k.Index(dos)), "call MainMenu SetPostEditorMode true", "call MainMenu StartKaraoke false", "wait 0.5", "show");
-        Assert.Contains("PostEditor.songTitleDisplay: Dos", shown);
+        // On the song picked at start, which Space selects.
+        string shown = k.Play("call MainMenu SetPostEditorMode true", "call MainMenu StartKaraoke false", "wait 0.5", "show");
+        Song song = Jukebox.current.availableSongs[Get<int>("MainMenu.chosenRandomSong")];
+        Assert.Contains("PostEditor.songTitleDisplay: " + song.songName, shown);
         List<LyricMarker> markers = Get<List<LyricMarker>>("PostEditor.generatedMarkers");
         float length = Audio.clip.length, dragged = 0.75f * length;
         Assert.Equal(2, markers.Count);
         Near(1000 / length - 500, markers[0].transform.localPosition.x, 0.01f);
-        Near(2000 / length - 500, markers[1].transform.localPosition.x, 0.01f);
+        Near(2000 / length + 460, markers[1].transform.position.x, 0.01f);
 
         k.Do("drag PostEditor.generatedMarkers[1] 1210 540");
         Assert.Equal("uno", Text("PostEditor.currentLyricDisplay"));
         Assert.Contains("PostEditor.currentLyricDisplay: dos\n", k.Do("wait 0.3", "show"));
         k.Do("call PostEditor SaveLyricsForUIButton");
-        List<Lyric> saved = Read(dos + "/lyrics.json").lyrics;
+        List<Lyric> saved = Read(song.mainPath + "/lyrics.json").lyrics;
         Assert.Equal(["uno", "dos"], saved.Select(l => l.lyric));
         Assert.Equal([1, dragged, dragged, dragged + 3], new[] { saved[0].showAt, saved[0].hideAt, saved[1].showAt, saved[1].hideAt });
 
         Transform slider = Get<Transform>("PostEditor.musicProgressSlider.transform");
-        foreach ((float wheel, float scale) in new[] { (1f, 2f), (5f, 4f), (1f, 4f), (-10f, 1f) })
+        foreach ((string wheel, float scale) in new[] { ("0.5", 1.5f), ("5", 4f), ("1", 4f), ("-10", 1f) })
         {
-            EngineHost.ScrollWheel = wheel;
-            k.Do("wait 0.02");
+            k.Do("scroll " + wheel);
             Assert.Equal(scale, slider.localScale.x);
         }
     }
@@ -367,46 +369,61 @@ public class JobTests
     public void Job16_SongListUpkeep()
     {
         using var k = new Karaoke();
-        string[] paths = { k.Song("Ana", "Uno", "X"), k.Song("Ana", "Dos", "X"), k.Song("Beto", "Tres", "Y") };
-        // a is the first song of album X in the list: b, of the same album, keeps its cover while a is visible.
-        int a = Math.Min(k.Index(paths[0]), k.Index(paths[1])), b = Math.Max(k.Index(paths[0]), k.Index(paths[1])), c = k.Index(paths[2]);
+        for (int i = 0; i < 14; i++)
+        {
+            k.Song("Ana", "Tema " + i, "Album " + i);
+        }
+        // Rows are listed in this order; the first and the last share an album.
+        string[] paths = Directory.GetDirectories(k.Songs);
+        void Edit(int row, int line, string value)
+        {
+            string[] data = File.ReadAllLines(paths[row] + "/data.txt");
+            data[line] = value;
+            File.WriteAllLines(paths[row] + "/data.txt", data);
+        }
+        Edit(0, 1, "Compartido");
+        Edit(13, 1, "Compartido");
         RawImage Cover(int i) => Get<RawImage>($"Jukebox.generatedButtons[{i}].coverDisplay");
+        IEnumerable<int> Covered() => Enumerable.Range(0, 14).Where(i => Cover(i).texture != null);
 
-        string printed = k.Run($"call Jukebox RefreshSongByIndex {c}", "wait 2", Pick(a), "call Jukebox RequestCheckVisibility", "wait 2");
+        // Rows of 150 on a screen of 1080: rows 0 to 7 reach into view.
+        string printed = k.Run("call Jukebox RefreshSongByIndex 5", "wait 8");
         Assert.Contains("There is already a 'Song Load' coroutine in course. Aborting...", printed);
-        Assert.NotNull(Cover(c).texture);
-        Assert.Same(Cover(a).texture, Cover(b).texture);
+        Assert.Equal(Enumerable.Range(0, 8), Covered());
 
-        Cover(b).transform.position = Cover(c).transform.position = new Vector3(-5000, -5000, 0);
-        k.Do("call Jukebox RequestCheckVisibility", "wait 2");
-        Assert.NotNull(Cover(a).texture);
-        Assert.NotNull(Cover(b).texture);
-        Assert.Null(Cover(c).texture);
-        Assert.Null(Jukebox.current.availableSongs[c].cover);
+        // The last row scrolls the list to its bottom: the rows that left the top are freed, but for
+        // the one of the selected song's album.
+        k.Do(Pick(13), "wait 3");
+        Assert.Equal([0, .. Enumerable.Range(6, 8)], Covered());
+        Assert.Null(Jukebox.current.availableSongs[1].cover);
 
-        k.Do($"call Jukebox DisposeSongCover {a} false", "wait 0.1");
-        Assert.Null(Cover(a).texture);
-        Assert.True(Cover(b).texture == null);
-        Assert.Null(Jukebox.current.availableSongs[a].cover);
+        // Back to the top: the last row is hidden, but its album is in view.
+        k.Do(Pick(0), "wait 3");
+        Assert.Equal([.. Enumerable.Range(0, 8), 13], Covered());
+        Assert.Same(Cover(0).texture, Cover(13).texture);
 
-        File.WriteAllText(paths[2] + "/data.txt", "Tres\nY\n2020\nBeto\n99\n3:00\nPop\ntres\n");
-        k.Do($"call Jukebox ForceReloadSongByIndex {c}", "wait 0.5");
-        Assert.Equal(99, Jukebox.current.availableSongs[c].bpm);
-        SongButton old = Get<SongButton>($"Jukebox.generatedButtons[{c}]");
-        File.WriteAllText(paths[2] + "/data.txt", "Tres\nY\n2020\nBeto\n99\n3:00\nJazz\ntres\n");
-        k.Do($"call Jukebox RefreshSongByIndex {c} true", "wait 1.5");
-        SongButton rebuilt = Get<SongButton>($"Jukebox.generatedButtons[{c}]");
+        k.Do("call Jukebox DisposeSongCover 0 false", "wait 0.1");
+        Assert.Null(Cover(0).texture);
+        Assert.True(Cover(13).texture == null);
+        Assert.Null(Jukebox.current.availableSongs[0].cover);
+
+        Edit(1, 4, "99");
+        k.Do("call Jukebox ForceReloadSongByIndex 1", "wait 0.5");
+        Assert.Equal(99, Jukebox.current.availableSongs[1].bpm);
+        SongButton old = Get<SongButton>("Jukebox.generatedButtons[1]");
+        Edit(1, 6, "Jazz");
+        k.Do("call Jukebox RefreshSongByIndex 1 true", "wait 1.5");
+        SongButton rebuilt = Get<SongButton>("Jukebox.generatedButtons[1]");
         Assert.NotSame(old, rebuilt);
-        Assert.Equal((c, SongState.Loaded, "Jazz"), (rebuilt.transform.GetSiblingIndex(), rebuilt.CurrentState, Jukebox.current.availableSongs[c].genre));
+        Assert.Equal((1, SongState.Loaded, "Jazz"), (rebuilt.transform.GetSiblingIndex(), rebuilt.CurrentState, Jukebox.current.availableSongs[1].genre));
 
-        Cover(b).transform.position = Cover(a).transform.position;
-        k.Do("call Jukebox RequestCheckVisibility", "wait 2");
-        Texture[] covers = { Cover(a).texture, Cover(b).texture, Cover(c).texture };
-        Assert.All(covers, t => Assert.NotNull(t));
+        k.Do("call Jukebox RequestCheckVisibility", "wait 3");
+        Texture[] covers = Covered().Select(i => Cover(i).texture).ToArray();
+        Assert.Equal(Enumerable.Range(0, 8), Covered());
         k.Do("call Jukebox FreeMemory", "wait 0.1");
         Assert.Empty(Jukebox.current.availableSongs);
         Assert.All(covers, t => Assert.True(t == null));
-        Assert.All(new[] { a, b, c }, i => Assert.Null(Cover(i).texture));
+        Assert.All(Enumerable.Range(0, 8), i => Assert.Null(Cover(i).texture));
     }
 
     [Fact]
