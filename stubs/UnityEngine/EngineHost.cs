@@ -114,13 +114,7 @@ namespace UnityEngine
                     }
                 }
             }
-            foreach (var b in AllBehaviours())
-            {
-                if (b.isOn && b.started)
-                {
-                    Call(b, "Update");
-                }
-            }
+            CallStarted("Update");
             context.Run();
             foreach (var inv in invokes.ToArray())
             {
@@ -136,13 +130,7 @@ namespace UnityEngine
                     Step(co);
                 }
             }
-            foreach (var b in AllBehaviours())
-            {
-                if (b.isOn && b.started)
-                {
-                    Call(b, "LateUpdate");
-                }
-            }
+            CallStarted("LateUpdate");
             foreach (var co in routines.ToArray())
             {
                 if (!co.done && co.endOfFrameYield)
@@ -463,6 +451,18 @@ namespace UnityEngine
                 methods[(type, name)] = mi;
             }
             return mi;
+        }
+
+        // Calls the method on each enabled behaviour that has started.
+        private static void CallStarted(string name)
+        {
+            foreach (var b in AllBehaviours())
+            {
+                if (b.isOn && b.started)
+                {
+                    Call(b, name);
+                }
+            }
         }
 
         // Calls a parameterless method by name; exceptions are logged.
