@@ -1,8 +1,13 @@
 // One test per job of the program (shared/JOBS.md), run from the start as a user runs it.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.InteropServices;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -350,20 +355,62 @@ public class JobTests
         k.Song("Ana", "Uno");
         string folder = Directory.CreateDirectory(k.Root + "/descargas").FullName;
 
-        k.Run("wait 2", "call MP3Downloader ToggleDownloadsTray", "call MP3Downloader.MP4Toggle set_isOn true");
-        Assert.True(Get<Animator>("MP3Downloader.downloadsTrayAnimator").GetBool("Show"));
-        Assert.False(Get<bool>("MP3Downloader.MP3Toggle.isOn"));
-        k.Do("type MP3Downloader.URLInputField algo", "call MP3Downloader ClearStartPage");
-        Assert.Equal((true, false, ""), (Get<bool>("MP3Downloader.MP3Toggle.isOn"), Get<bool>("MP3Downloader.MP4Toggle.isOn"), Text("MP3Downloader.URLInputField")));
+        // One video on the stand-in for YouTube's server: the song's audio and a video made from it.
+        string videos = Directory.CreateDirectory(k.Root + "/videos").FullName;
+        File.Copy(Mp3, videos + "/Canción de prueba.mp3");
+        Process.Start("ffmpeg", ["-v", "error", "-f", "lavfi", "-i", "color=s=64x64:d=4", "-i", Mp3, "-shortest", "-c:v", "mpeg4", videos + "/Canción de prueba.mp4"]).WaitForExit();
+        using Process server = Process.Start(new ProcessStartInfo("dotnet", [AppContext.BaseDirectory + "YouTube.dll", videos, "0"]) { RedirectStandardOutput = true });
+        try
+        {
+            // It prints "HTTPS_PROXY=… SSL_CERT_FILE=…", then the video's link.
+            string[] settings = server.StandardOutput.ReadLine().Split(' ').Select(s => s.Substring(s.IndexOf('=') + 1)).ToArray();
+            string link = server.StandardOutput.ReadLine().Split("  ")[0];
+            HttpClient.DefaultProxy = new WebProxy(settings[0]);
+            setenv("SSL_CERT_FILE", settings[1], 1);
 
-        Has(k.Do("call MP3Downloader StartDownload", "type MP3Downloader.URLInputField https://example.com/v", "call MP3Downloader StartDownload",
-            "type MP3Downloader.URLInputField https://youtu.be/aaaaaaaaaaa", "call MP3Downloader StartDownload", folder, "wait 1"),
-            "[Toast Error] No has ingresado ningún enlace.", "[Toast Error] Sólo se admiten enlaces de YouTube.", "[Diálogo] Elige dónde Guardar la Descarga");
-        Assert.Contains("\"LatestDownloadFolder\",\"value\":\"" + folder + "\"", File.ReadAllText(k.Root + "/data/prefs.json"));
+            // The download runs on other threads: real time passes between frames until the text shows.
+            string Until(string text, params string[] lines)
+            {
+                string printed = k.Do(lines);
+                for (int i = 0; i < 300 && !printed.Contains(text); i++)
+                {
+                    Thread.Sleep(100);
+                    printed += k.Do("wait 0.1");
+                }
+                Assert.Contains(text, printed);
+                return printed;
+            }
 
-        k.Run("wait 1");
-        Assert.Equal(folder, Get<string>("MP3Downloader.latestSelectedDownloadFolder"));
+            k.Run("wait 2", "call MP3Downloader ToggleDownloadsTray", "call MP3Downloader.MP4Toggle set_isOn true");
+            Assert.True(Get<Animator>("MP3Downloader.downloadsTrayAnimator").GetBool("Show"));
+            Assert.False(Get<bool>("MP3Downloader.MP3Toggle.isOn"));
+            k.Do("type MP3Downloader.URLInputField algo", "call MP3Downloader ClearStartPage");
+            Assert.Equal((true, false, ""), (Get<bool>("MP3Downloader.MP3Toggle.isOn"), Get<bool>("MP3Downloader.MP4Toggle.isOn"), Text("MP3Downloader.URLInputField")));
+
+            // An unknown video fails without a file.
+            Has(Until("404 (Not Found)", "call MP3Downloader StartDownload", "type MP3Downloader.URLInputField https://example.com/v", "call MP3Downloader StartDownload",
+                "type MP3Downloader.URLInputField https://youtu.be/aaaaaaaaaaa", "call MP3Downloader StartDownload", folder),
+                "[Toast Error] No has ingresado ningún enlace.", "[Toast Error] Sólo se admiten enlaces de YouTube.", "[Diálogo] Elige dónde Guardar la Descarga");
+            Assert.Contains("\"LatestDownloadFolder\",\"value\":\"" + folder + "\"", File.ReadAllText(k.Root + "/data/prefs.json"));
+            Assert.Empty(Directory.GetFiles(folder));
+
+            k.Run("wait 1");
+            Assert.Equal(folder, Get<string>("MP3Downloader.latestSelectedDownloadFolder"));
+
+            Until("[Toast Message] ¡La descarga terminó!", "call MP3Downloader.MP3Toggle set_isOn true", "type MP3Downloader.URLInputField " + link, "call MP3Downloader StartDownload", folder);
+            Assert.StartsWith("ID3", File.ReadAllText(folder + "/Canción de prueba.mp3"));
+            Until("[Toast Message] ¡La descarga terminó!", "call MP3Downloader.MP4Toggle set_isOn true", "type MP3Downloader.URLInputField " + link, "call MP3Downloader StartDownload", folder);
+            Assert.Equal("ftyp", File.ReadAllText(folder + "/Canción de prueba.mp4").Substring(4, 4));
+        }
+        finally
+        {
+            server.Kill();
+        }
     }
+
+    // OpenSSL reads SSL_CERT_FILE from the process's native environment.
+    [DllImport("libc.so.6")]
+    static extern int setenv(string name, string value, int overwrite);
 
     [Fact]
     public void Job16_SongListUpkeep()
