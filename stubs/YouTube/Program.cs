@@ -117,7 +117,7 @@ public static class YouTubeServer
     {
         StringBuilder head = new StringBuilder();
         byte[] one = new byte[1];
-        while (!head.ToString().EndsWith("\r\n\r\n"))
+        while (head.Length < 4 || head.ToString(head.Length - 4, 4) != "\r\n\r\n")
         {
             if (await stream.ReadAsync(one) == 0)
             {
@@ -161,7 +161,7 @@ public static class YouTubeServer
             // itag 18 is the muxed .mp4, 140 the audio-only .mp3; range is "<first>-<last>", both included.
             byte[] file = File.ReadAllBytes(videos[id] + (query["itag"] == "18" ? ".mp4" : ".mp3"));
             long[] range = (query["range"] ?? "0-" + (file.Length - 1)).Split('-').Select(long.Parse).ToArray();
-            content = file.Skip((int)range[0]).Take((int)(Math.Min(range[1], file.Length - 1) - range[0] + 1)).ToArray();
+            content = file[(int)range[0]..(int)(Math.Min(range[1], file.Length - 1) + 1)];
             type = "application/octet-stream";
         }
 
