@@ -160,55 +160,67 @@ public class MP3Downloader : MonoBehaviour
 
     /// <summary>
     /// Runs as async void, so the caller gets no completion or exception. The end is signalled only
-    /// through currentDownloadFinished and CallDownloadEnd.
+    /// through currentDownloadFinished, with CallDownloadEnd on success or an error toast on failure.
     /// </summary>
     public async void YouTubeClientDownload(string url, string folderPath)
     {
-        YoutubeClient client = new YoutubeClient();
-
-        // This is reset before the first await, so the polling loop never sees the previous
-        // download's true.
-        currentDownloadFinished = false;
-        Video videoInfo = await client.Videos.GetAsync(url);
-        StreamManifest manifest = await client.Videos.Streams.GetManifestAsync(url);
-
-        IStreamInfo videoStreamInfo;
-
-        // MP3 picks the audio-only stream with the highest bitrate; otherwise the muxed stream
-        // with the highest video quality is used.
-        if (MP3Toggle.isOn)
+        try
         {
-            videoStreamInfo = manifest.GetAudioOnlyStreams().GetWithHighestBitrate();
+            YoutubeClient client = new YoutubeClient();
+
+            // This is reset before the first await, so the polling loop never sees the previous
+            // download's true.
+            currentDownloadFinished = false;
+            Video videoInfo = await client.Videos.GetAsync(url);
+            StreamManifest manifest = await client.Videos.Streams.GetManifestAsync(url);
+
+            IStreamInfo videoStreamInfo;
+
+            // MP3 picks the audio-only stream with the highest bitrate; otherwise the muxed stream
+            // with the highest video quality is used.
+            if (MP3Toggle.isOn)
+            {
+                videoStreamInfo = manifest.GetAudioOnlyStreams().GetWithHighestBitrate();
+            }
+            else
+            {
+                videoStreamInfo = manifest.GetMuxedStreams().GetWithHighestVideoQuality();
+            }
+
+            CallDownloadBegin();
+            // The display uses the raw title, while the file path below strips invalid characters.
+            fileNameDisplay.text = $"{videoInfo.Title}" + (MP3Toggle.isOn ? ".mp3" : $".{videoStreamInfo.Container}");
+            progressDisplay.text = $"0<b><size=20>%";
+
+            using Stream video = await client.Videos.Streams.GetAsync(videoStreamInfo);
+
+            var currentProgress = new Progress<double>(p =>
+            {
+                currentDownloadProgress = p;
+            });
+
+            // The output extension, .mp3 or the stream's container, selects the format the converter
+            // writes.
+            await client.Videos.DownloadAsync
+            (
+                url,
+                new ConversionRequestBuilder(folderPath + "/" + MainMenu.RemoveInvalidChars(videoInfo.Title) + (MP3Toggle.isOn ? ".mp3" : $".{videoStreamInfo.Container}"))
+                .Build(), currentProgress
+            );
+
+            // The polling coroutine exits on its next frame, after CallDownloadEnd has already cleared
+            // the page.
+            currentDownloadFinished = true;
+            CallDownloadEnd();
         }
-        else
+        catch (Exception e)
         {
-            videoStreamInfo = manifest.GetMuxedStreams().GetWithHighestVideoQuality();
+            // A missing or private video, or a network error: the polling loop ends and the tray
+            // leaves the downloading state, with the link kept for another try.
+            Debug.LogException(e);
+            currentDownloadFinished = true;
+            onDownloadEnd.Invoke();
+            ToastNotification.Show("No se pudo descargar el video.", ToastNotification.NotificationType.Error);
         }
-
-        CallDownloadBegin();
-        // The display uses the raw title, while the file path below strips invalid characters.
-        fileNameDisplay.text = $"{videoInfo.Title}" + (MP3Toggle.isOn ? ".mp3" : $".{videoStreamInfo.Container}");
-        progressDisplay.text = $"0<b><size=20>%";
-
-        Stream video = await client.Videos.Streams.GetAsync(videoStreamInfo);
-
-        var currentProgress = new Progress<double>(p =>
-        {
-            currentDownloadProgress = p;
-        });
-
-        // The output extension, .mp3 or the stream's container, selects the format the converter
-        // writes.
-        await client.Videos.DownloadAsync
-        (
-            url,
-            new ConversionRequestBuilder(folderPath + "/" + MainMenu.RemoveInvalidChars(videoInfo.Title) + (MP3Toggle.isOn ? ".mp3" : $".{videoStreamInfo.Container}"))
-            .Build(), currentProgress
-        );
-
-        // The polling coroutine exits on its next frame, after CallDownloadEnd has already cleared
-        // the page.
-        currentDownloadFinished = true;
-        CallDownloadEnd();
     }
 }

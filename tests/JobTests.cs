@@ -387,10 +387,11 @@ public class JobTests
             k.Do("type MP3Downloader.URLInputField algo", "call MP3Downloader ClearStartPage");
             Assert.Equal((true, false, ""), (Get<bool>("MP3Downloader.MP3Toggle.isOn"), Get<bool>("MP3Downloader.MP4Toggle.isOn"), Text("MP3Downloader.URLInputField")));
 
-            // An unknown video fails without a file.
-            Has(Until("404 (Not Found)", "call MP3Downloader StartDownload", "type MP3Downloader.URLInputField https://example.com/v", "call MP3Downloader StartDownload",
+            // An unknown video fails without a file, and the tray leaves the downloading state.
+            Has(Until("[Toast Error] No se pudo descargar el video.", "call MP3Downloader StartDownload", "type MP3Downloader.URLInputField https://example.com/v", "call MP3Downloader StartDownload",
                 "type MP3Downloader.URLInputField https://youtu.be/aaaaaaaaaaa", "call MP3Downloader StartDownload", folder),
-                "[Toast Error] No has ingresado ningún enlace.", "[Toast Error] Sólo se admiten enlaces de YouTube.", "[Diálogo] Elige dónde Guardar la Descarga");
+                "[Toast Error] No has ingresado ningún enlace.", "[Toast Error] Sólo se admiten enlaces de YouTube.", "[Diálogo] Elige dónde Guardar la Descarga", "404 (Not Found)");
+            Assert.True(Get<bool>("MP3Downloader.currentDownloadFinished"));
             Assert.Contains("\"LatestDownloadFolder\",\"value\":\"" + folder + "\"", File.ReadAllText(k.Root + "/data/prefs.json"));
             Assert.Empty(Directory.GetFiles(folder));
 
