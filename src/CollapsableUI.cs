@@ -75,6 +75,7 @@ public class CollapsableUI : MonoBehaviour
         if (openOnAwake)
         {
             rectTransform.SetHeight(targetOpenHeight);
+            isOpen = true;
         }
         else
         {

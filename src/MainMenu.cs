@@ -135,6 +135,9 @@ public class MainMenu : MonoBehaviour {
     private string currentBackgroundPath;
     private string editingPath;
     private int editingDifficulty;
+    // The guest list the metadata menu edits: the selected song's own list when editing, a new
+    // one when creating a song.
+    private List<string> editingGuests = new List<string>();
     private int currentLyric = -1;
     private float passedTime;
     private float actionDelay;
@@ -194,13 +197,15 @@ public class MainMenu : MonoBehaviour {
 
         songsFolder = JSONPlayerPrefs.GetString("SongsFolder", "");
 
-        if (string.IsNullOrEmpty(songsFolder)) {
-            // OpenFolderPanel returns one path per chosen folder, and [0] assumes the user picked
-            // one. The result is saved right away so the prompt only appears while the stored
-            // value is empty.
-            songsFolder = StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false) [0];
+        while (string.IsNullOrEmpty(songsFolder)) {
+            // OpenFolderPanel returns one path per chosen folder, and none when the user cancels;
+            // the prompt then opens again on the next frame. The result is saved right away so the
+            // prompt only appears while the stored value is empty.
+            string[] chosenFolders = StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false);
+            songsFolder = chosenFolders.Length > 0 ? chosenFolders [0] : string.Empty;
             JSONPlayerPrefs.SetString("SongsFolder", songsFolder);
             JSONPlayerPrefs.Save();
+            yield return null;
         }
 
         yield return new WaitForEndOfFrame();
@@ -212,6 +217,8 @@ public class MainMenu : MonoBehaviour {
         chosenRandomSong = Jukebox.current.GetRandomSongIndex();
 
         Jukebox.LoadSongFromPath(Jukebox.current.availableSongs[chosenRandomSong].mainPath, (song, error) => {
+            // A song that fails to load gets no menu music; its button shows the error.
+            if (!string.IsNullOrEmpty(error)) return;
             AudioSourceManager.instrumental.PlaySong(song);
             Jukebox.current.availableSongs[chosenRandomSong] = song;
             return;
@@ -313,9 +320,13 @@ public class MainMenu : MonoBehaviour {
 
         onStart.Invoke();
 
-        // From here on, closing the window is refused until _quit sets allowQuit. Every quit
-        // therefore goes through the fade-out coroutine.
-        Application.wantsToQuit += () => allowQuit;
+        // From here on, closing the window is refused until _quit sets allowQuit, and the refused
+        // close starts the fade-out coroutine. Every quit therefore goes through it.
+        Application.wantsToQuit += () => {
+            if (allowQuit) return true;
+            QuitApp();
+            return false;
+        };
         Jukebox.current.EventSystemSelectSongButton(chosenRandomSong);
     }
 
@@ -436,8 +447,10 @@ public class MainMenu : MonoBehaviour {
             // editingPath is rebuilt from the names as they are shown. If the folder was named
             // differently, later Directory.Move calls in saveMeta look in the wrong place.
             editingPath = songsFolder + "/" + RemoveInvalidChars(artistInput.text) + " - " + RemoveInvalidChars(songNameInput.text);
+            editingGuests = Jukebox.current.GetCurrentSelectedSong().guestArtists;
         } else {
             editingPath = string.Empty;
+            editingGuests = new List<string>();
         }
 
         metadataMenu.gameObject.SetActive(true);
@@ -516,10 +529,9 @@ public class MainMenu : MonoBehaviour {
     }
 
     public void AddGuest () {
-        Song song = Jukebox.current.GetCurrentSelectedSong();
         GuestArtistField newGuestField = Instantiate(guestArtistTemplate, guestArtistsLayout.transform);
-        newGuestField.index = song.guestArtists.Count;
-        song.guestArtists.Add("");
+        newGuestField.index = editingGuests.Count;
+        editingGuests.Add("");
         generatedGuestField.Add(newGuestField);
         addGuestArtistButton.transform.SetAsLastSibling();
     }
@@ -527,14 +539,14 @@ public class MainMenu : MonoBehaviour {
     public void RemoveGuest (int guestIndex) {
         Destroy(generatedGuestField[guestIndex].gameObject);
         generatedGuestField.RemoveAt(guestIndex);
-        Jukebox.current.GetCurrentSelectedSong().guestArtists.RemoveAt(guestIndex);
+        editingGuests.RemoveAt(guestIndex);
         for (int i = 0; i < generatedGuestField.Count; i++) {
             generatedGuestField[i].index = i;
         }
     }
 
     public void SetGuestName (string guestName, int guestIndex) {
-        Jukebox.current.GetCurrentSelectedSong().guestArtists[guestIndex] = guestName;
+        editingGuests[guestIndex] = guestName;
     }
 
     public void SetDifficulty (int newDifficulty) {
@@ -575,7 +587,7 @@ public class MainMenu : MonoBehaviour {
                 SFile.WriteAllText(newPath + "/data.txt", songNameInput.text + "\n" + albumInput.text + "\n" + releaseInput.text + "\n" + artistInput.text + "\n" + BPMInput.text + "\n" + lengthInput.text + "\n" + genreInput.text + "\n" + voiceCommandInput.text + "\n" + editingDifficulty + "\n");
                 // WriteAllText adds no trailing newline, so the difficulty line ends with its own
                 // line break before the guest names are appended, one per line.
-                SFile.AppendAllLines(newPath + "/data.txt", Jukebox.current.GetCurrentSelectedSong().guestArtists);
+                SFile.AppendAllLines(newPath + "/data.txt", editingGuests);
                 if (currentCoverPath != null && currentCoverPath != string.Empty) SFile.Copy(currentCoverPath, newPath + "/cover.jpg");
                 if (currentInstrumentalPath != null && currentInstrumentalPath != string.Empty) SFile.Copy(currentInstrumentalPath, newPath + "/instrumental.mp3");
                 if (currentSongAudioPath != null && currentSongAudioPath != string.Empty) SFile.Copy(currentSongAudioPath, newPath + "/song.mp3");
@@ -700,6 +712,12 @@ public class MainMenu : MonoBehaviour {
                 currentBG = JsonUtility.FromJson<CustomBackground>(SFile.ReadAllText(path + "/customization.cbg"));
             } catch {
                 return;
+            }
+
+            // A texture loaded from an earlier background image is destroyed before it is
+            // replaced; the shared RenderTexture is left alone.
+            if (backgroundDisplay.texture != null && backgroundDisplay.texture != (Texture)backgroundRenderTexture) {
+                Destroy(backgroundDisplay.texture);
             }
 
             // A background.txt URL takes priority over local media, then background.mp4, then
@@ -1196,9 +1214,8 @@ public class MainMenu : MonoBehaviour {
         LyricsHolder holder = new LyricsHolder();
 
         foreach (string line in allLines) {
-            // These patterns match a literal backslash followed by r or n, not control characters.
-            // A real '\r' from CRLF text stays in each line.
-            string linea = line.Replace("\\r", "").Replace("\\n", "");
+            // The real '\r' of CRLF text is dropped, then a literal backslash followed by r or n.
+            string linea = line.Replace("\r", "").Replace("\\r", "").Replace("\\n", "");
             holder.lyrics.Add(new Lyric(linea));
             LyricsInputField lyricsField = Instantiate(lyricFieldTemplate, lyricFieldDisplayList.transform);
             // The field shows the raw line, while the holder stores the stripped one.

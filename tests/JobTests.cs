@@ -23,7 +23,10 @@ public class JobTests
         k.Song("Ana", "Uno");
         k.Song("Beto", "Dos", "Otro", null, "2", "Carla");
 
-        string shown = k.Run("wait 2", "show");
+        // Prefs without a songs folder: the first dialog is cancelled and opens again.
+        Directory.CreateDirectory(k.Root + "/data");
+        File.WriteAllText(k.Root + "/data/prefs.json", "{}");
+        string shown = k.Run("", "wait 0.02", k.Songs, "wait 2", "show");
         Has(shown, "[Diálogo] Selecciona un lugar para guardar y cargar canciones", "Jukebox.songsCountDisplay: 2 canciones",
             "SongButton.songNameDisplay: Uno", "SongButton.artistNameDisplay: Beto ft. Carla", "MainMenu.versionDisplay: v" + Application.version);
         Assert.Contains("\"SongsFolder\"", File.ReadAllText(k.Root + "/data/prefs.json"));
@@ -99,7 +102,7 @@ public class JobTests
     public void Job05_CreateSong()
     {
         using var k = new Karaoke();
-        k.Song("Ana", "Uno");
+        k.Song("Ana", "Uno", "Album", null, "3", "Beto");
 
         string shown = k.Play("call MainMenu OpenMetadataMenu false", "type MainMenu.songNameInput Nueva", "type MainMenu.artistInput Zoe",
             "type MainMenu.BPMInput 95", "type MainMenu.lengthInput 4:10", "type MainMenu.genreInput Rock", "type MainMenu.albumInput Disco",
@@ -532,6 +535,19 @@ public class JobTests
         Set("maximumHeight", 150f);
         k.Do("call CollapsableUI CloseUI", "wait 0.2", "call CollapsableUI OpenUI", "wait 1.1");
         Assert.Equal(150, Height());
+
+        // A panel that opens on awake closes on its first toggle.
+        GameObject openPanel = new GameObject("Abierta", typeof(RectTransform));
+        openPanel.SetActive(false);
+        panel = openPanel.AddComponent<CollapsableUI>();
+        Set("openOnAwake", true);
+        Set("customMaximumHeight", true);
+        Set("maximumHeight", 150f);
+        openPanel.SetActive(true);
+        Assert.Equal(150, Height());
+        panel.ToggleUI();
+        k.Do("wait 1.1");
+        Assert.Equal(0, Height());
     }
 
     [Fact]

@@ -175,13 +175,13 @@ namespace UnityEngine
 
         internal static void Quit()
         {
-            bool ok = Application.AskToQuit();
-            foreach (var b in AllBehaviours())
+            // A quit that a wantsToQuit handler refuses is cancelled: no OnApplicationQuit.
+            if (Application.AskToQuit())
             {
-                Call(b, "OnApplicationQuit");
-            }
-            if (ok)
-            {
+                foreach (var b in AllBehaviours())
+                {
+                    Call(b, "OnApplicationQuit");
+                }
                 quitting = true;
                 if (!inFrame)
                 {
