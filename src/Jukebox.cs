@@ -25,8 +25,8 @@ public class Jukebox : MonoBehaviour
     public List<Song> availableSongs; // DATABASE
 
     /// <summary>
-    /// Keyed by album name, so every song from the same album shares one texture. Dictionary.Add
-    /// throws if the key is already there, so check GetCachedCover before adding.
+    /// Keyed by album name, so every song from the same album shares one texture. A read that
+    /// finishes after another read of the same album has cached it replaces the entry.
     /// </summary>
     private static Dictionary<string, Texture2D> cachedCovers = new Dictionary<string, Texture2D>();
     public static Jukebox current { get; private set; }
@@ -51,6 +51,11 @@ public class Jukebox : MonoBehaviour
             if (availableSongs[i].cover)
                 Destroy(availableSongs[i].cover);
         }
+
+        // The buttons go with their songs, so no button is left to index the empty list.
+        foreach (SongButton songButton in generatedButtons)
+            Destroy(songButton.gameObject);
+        generatedButtons.Clear();
 
         availableSongs.Clear();
         // The list is replaced after being cleared, so any caller still holding the old list keeps
@@ -430,7 +435,7 @@ public class Jukebox : MonoBehaviour
         if (File.Exists(availableSongs[index].mainPath + "/lyrics.json"))
             availableSongs[index].lyrics = JsonUtility.FromJson<LyricsHolder>(File.ReadAllText(availableSongs[index].mainPath + "/lyrics.json"));
         else
-            availableSongs[index].vocalsLyrics = new LyricsHolder();
+            availableSongs[index].lyrics = new LyricsHolder();
 
         // Vocal lyrics fall back to the plain lyrics when there is no separate vocals file. The
         // two fields then share one object.
@@ -557,6 +562,8 @@ public class Jukebox : MonoBehaviour
         string[] dirs = System.IO.Directory.GetDirectories(MainMenu.songsFolder);
         if (dirs.Length == 0)
         {
+            isReady = true;
+            songsCountDisplay.text = "0 canciones";
         }
         else
         {
@@ -690,7 +697,7 @@ public class Jukebox : MonoBehaviour
                     tmpSong.averageColor = MainMenu.current.AverageColorFromTexture(tmpSong.cover, 1f);
                     // Covers loaded from disk are cached by album so later songs from the same
                     // album skip the file read.
-                    cachedCovers.Add(tmpSong.albumName, tmpSong.cover);
+                    cachedCovers[tmpSong.albumName] = tmpSong.cover;
                 }
                 else
                 {
@@ -869,7 +876,7 @@ public class Jukebox : MonoBehaviour
                     yield return new WaitForEndOfFrame();
 
                     availableSongs[songIndex].averageColor = MainMenu.current.AverageColorFromTexture(availableSongs[songIndex].cover, 1f);
-                    cachedCovers.Add(availableSongs[songIndex].albumName, availableSongs[songIndex].cover);
+                    cachedCovers[availableSongs[songIndex].albumName] = availableSongs[songIndex].cover;
                 }
                 else
                 {

@@ -213,6 +213,8 @@ public class MainMenu : MonoBehaviour {
         // scanning before it picks a song. availableSongs is indexed right after this.
         yield return new WaitUntil(() => FileBrowser.IsOpen == false);
         yield return new WaitUntil(() => Jukebox.isReady == true);
+        // An empty songs folder has no song to play.
+        if (Jukebox.current.availableSongs.Count == 0) yield break;
 
         chosenRandomSong = Jukebox.current.GetRandomSongIndex();
 

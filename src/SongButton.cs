@@ -48,17 +48,15 @@ public class SongButton : MonoBehaviour, ISelectHandler
             CurrentState = SongState.Idle;
             LoadSong();
         }
-
-        // LoadSong starts only from Idle, and the load sets Loading before returning. So a load
-        // started above is not started again by these checks.
-        if (state == SongState.Idle && Jukebox.current.IsResumeLoadCandidate(currentSong))
+        // A load started above is not started again by the checks below.
+        else if (state == SongState.Idle && Jukebox.current.IsResumeLoadCandidate(currentSong))
         {
             LoadSong();
         }
-
-        if (state == SongState.Loading)
+        else if (state == SongState.Loading)
         {
-            LoadSong();
+            // Disabling the entry stopped its load and left it in Loading, so the load starts over.
+            ForceLoadSong();
         }
     }
 

@@ -458,6 +458,10 @@ public class JobTests
         Assert.True(Cover(13).texture == null);
         Assert.Null(Jukebox.current.availableSongs[0].cover);
 
+        // Row 1's cover is read again for the list while its song's full load reads it: the song is still selected.
+        k.Do("call Jukebox DisposeSongCover 1 false", "call Jukebox PerformSongVisibilityCheck", "wait 0.02", Pick(1), "wait 1");
+        Assert.Equal(1, Get<int>("Jukebox.currentSelectedSong"));
+
         Edit(1, 4, "99");
         k.Do("call Jukebox ForceReloadSongByIndex 1", "wait 0.5");
         Assert.Equal(99, Jukebox.current.availableSongs[1].bpm);
@@ -467,6 +471,9 @@ public class JobTests
         SongButton rebuilt = Get<SongButton>("Jukebox.generatedButtons[1]");
         Assert.NotSame(old, rebuilt);
         Assert.Equal((1, SongState.Loaded, "Jazz"), (rebuilt.transform.GetSiblingIndex(), rebuilt.CurrentState, Jukebox.current.availableSongs[1].genre));
+        // A search hides the rebuilt row while it loads, then shows it again: the load starts over.
+        k.Do("call Jukebox RefreshSongByIndex 2 true", "wait 0.96", "type Jukebox.searchBar Tema 1", "type Jukebox.searchBar", "wait 0.5");
+        Assert.Equal(SongState.Loaded, Get<SongState>("Jukebox.generatedButtons[2].CurrentState"));
 
         k.Do("call Jukebox RequestCheckVisibility", "wait 3");
         Texture[] covers = Covered().Select(i => Cover(i).texture).ToArray();
@@ -474,7 +481,7 @@ public class JobTests
         k.Do("call Jukebox FreeMemory", "wait 0.1");
         Assert.Empty(Jukebox.current.availableSongs);
         Assert.All(covers, t => Assert.True(t == null));
-        Assert.All(Enumerable.Range(0, 8), i => Assert.Null(Cover(i).texture));
+        Assert.Empty(Get<List<SongButton>>("Jukebox.generatedButtons"));
     }
 
     [Fact]
